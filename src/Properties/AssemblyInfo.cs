@@ -1,0 +1,4 @@
+using System;
+using System.Reflection;
+
+[assembly: AssemblyVersion(AssemblyVersionInformation.Version)]
