@@ -29,6 +29,7 @@ namespace Atlassian.Wpf.Control.PathTrimmingTextBlock
         FrameworkPropertyMetadataOptions.AffectsArrange |
         FrameworkPropertyMetadataOptions.AffectsParentMeasure |
         FrameworkPropertyMetadataOptions.AffectsParentArrange |
+        FrameworkPropertyMetadataOptions.BindsTwoWayByDefault |
         FrameworkPropertyMetadataOptions.AffectsRender,
         TextPropertyChanged, null, true,
         System.Windows.Data.UpdateSourceTrigger.PropertyChanged));
