@@ -104,9 +104,14 @@ namespace Atlassian.Wpf.Control.PathTrimmingTextBlock
 
         public static void ApplyTrimmedText(TextBlock textBlock, string text)
         {
-            // The parent must be a FrameworkElement. Width comes from the parent, not the block
-            // itself.
-            double parentWidth = ((FrameworkElement)textBlock.Parent).ActualWidth;
+            // Width comes from the parent (the visual one for a template root), not the block
+            // itself. Without a FrameworkElement parent yet, OnLoaded fits the text later.
+            FrameworkElement parent = (textBlock.Parent ?? VisualTreeHelper.GetParent(textBlock)) as FrameworkElement;
+            if (parent == null)
+            {
+                return;
+            }
+            double parentWidth = parent.ActualWidth;
             Typeface typeface = textBlock.FontFamily.GetTypefaces().First();
             double fontSize = textBlock.FontSize;
             if (textBlock.Inlines.Count > 0)
