@@ -159,9 +159,9 @@ namespace Atlassian.Wpf.Control.PathTrimmingTextBlock
             {
                 return string.Empty;
             }
-            // cchMax includes the terminating null. For example, 20 counted glyphs give 22, so the
-            // result is at most 21 characters.
-            return PathShortener(text, countCharacter + 2);
+            // cchMax includes the terminating null, which takes the overflowing glyph's place. For
+            // example, 20 counted glyphs give 20, so the result is at most the 19 that fit.
+            return PathShortener(text, countCharacter);
         }
 
         private static int GetAvailableDisplayWidth(double parentalWidth)
