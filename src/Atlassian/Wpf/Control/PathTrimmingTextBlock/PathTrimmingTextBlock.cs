@@ -138,11 +138,10 @@ namespace Atlassian.Wpf.Control.PathTrimmingTextBlock
                 // Characters with no glyph are neither counted nor measured.
                 if (glyphTypeface.CharacterToGlyphMap.TryGetValue(text[i], out glyphIndex))
                 {
+                    countCharacter++;
                     // Advance widths are em-relative, so scaling by the font size gives layout
                     // units.
-                    double width = glyphTypeface.AdvanceWidths[glyphIndex] * (double)fontSize;
-                    countCharacter++;
-                    characterWidth += width;
+                    characterWidth += glyphTypeface.AdvanceWidths[glyphIndex] * fontSize;
                 }
                 // The glyph that overflows is still counted.
                 if (characterWidth > availableDisplayWidth)
