@@ -131,7 +131,7 @@ namespace Atlassian.Wpf.Control.PathTrimmingTextBlock
             }
             int availableDisplayWidth = GetAvailableDisplayWidth(parentalWidth);
             int countCharacter = 0;
-            double characterWidth = 0;
+            double textWidth = 0;
             for (int i = 0; i < text.Length; i++)
             {
                 ushort glyphIndex;
@@ -141,16 +141,16 @@ namespace Atlassian.Wpf.Control.PathTrimmingTextBlock
                     countCharacter++;
                     // Advance widths are em-relative, so scaling by the font size gives layout
                     // units.
-                    characterWidth += glyphTypeface.AdvanceWidths[glyphIndex] * fontSize;
+                    textWidth += glyphTypeface.AdvanceWidths[glyphIndex] * fontSize;
                 }
                 // The glyph that overflows is still counted.
-                if (characterWidth > availableDisplayWidth)
+                if (textWidth > availableDisplayWidth)
                 {
                     break;
                 }
             }
             // An exact fit falls through to shortening.
-            if (characterWidth < availableDisplayWidth)
+            if (textWidth < availableDisplayWidth)
             {
                 return text;
             }
